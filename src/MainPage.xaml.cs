@@ -208,6 +208,7 @@ namespace SDBackup
 
                     hwr.ContentType = "application/x-www-form-urlencoded; charset=utf-8";
                     hwr.Method = "POST";
+                    hwr.AllowReadStreamBuffering = true;
                     IAsyncResult iar1 = hwr.BeginGetRequestStream(
                         new AsyncCallback(BeginRequestStreamCallback), hwr);
 
