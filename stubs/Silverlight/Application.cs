@@ -32,7 +32,7 @@ namespace System.Windows
 
     public class Application
     {
-        private static readonly XNamespace X = "http://schemas.microsoft.com/winfx/2006/xaml";
+        private static readonly XNamespace _xaml = "http://schemas.microsoft.com/winfx/2006/xaml";
 
         public Application()
         {
@@ -67,7 +67,7 @@ namespace System.Windows
         {
             foreach (XAttribute attribute in xml.Attributes())
             {
-                if (attribute.Name == X + "Name")
+                if (attribute.Name == _xaml + "Name")
                 {
                     ((FrameworkElement)component).Names[attribute.Value] = target;
                 }
