@@ -51,11 +51,10 @@ namespace SDBackup
                 }
             }
 
-            // The https address carries no port, so the default port is used. The http address
-            // keeps the page's own port.
+            // Both the https and the http address keep the page's own port.
             if (HtmlPage.Document.DocumentUri.AbsoluteUri.StartsWith("https"))
             {
-                _host = "https://" + _ipaddr;
+                _host = "https://" + _ipaddr + ":" + _port;
             }
             else
             {
@@ -251,12 +250,34 @@ namespace SDBackup
      
             hwr = (HttpWebRequest)asyncResult.AsyncState;
 
-            response = hwr.EndGetResponse(asyncResult);
+            try
+            {
+                response = hwr.EndGetResponse(asyncResult);
 
-            stream = response.GetResponseStream();
-            // The buffer is sized from the response stream's Length and filled by a single Read.
-            recvByte = new byte[stream.Length];
-            stream.Read(recvByte, 0, (int)stream.Length);
+                stream = response.GetResponseStream();
+                // The buffer is sized from the response stream's Length and filled by a single Read.
+                recvByte = new byte[stream.Length];
+                stream.Read(recvByte, 0, (int)stream.Length);
+            }
+            catch
+            {
+                // An error status or a failed connection ends the save and restores the button.
+                this.Dispatcher.BeginInvoke(() =>
+                {
+                    _issaving = false;
+                    HtmlPage.Window.Alert(SDBackup.Resources.Strings.MESSAGEBOX_SENDREQUESTERROR);
+                    if (_megamode)
+                    {
+                        HtmlPage.Window.Invoke("CloseSDWaitWindow");
+                    }
+                    SDBackupNormal.Opacity = 1;
+                    SDBackupClick.Opacity = 0;
+                    SDBackupNormal.Visibility = Visibility.Visible;
+                    SDBackupClick.Visibility = Visibility.Visible;
+                    SDBackupDim.Visibility = Visibility.Collapsed;
+                });
+                return;
+            }
 
             //get data|データ取得
             //receive data|受信したデータ
@@ -279,6 +300,8 @@ namespace SDBackup
                         SDBackupClick.Visibility = Visibility.Visible;
                         SDBackupDim.Visibility = Visibility.Collapsed;
                     });
+                    stream.Close();
+                    response.Close();
                     return;
                 }
                 else
@@ -305,6 +328,8 @@ namespace SDBackup
                             SDBackupClick.Visibility = Visibility.Visible;
                             SDBackupDim.Visibility = Visibility.Collapsed;
                         });
+                        stream.Close();
+                        response.Close();
                         return;
                     }
 
@@ -334,6 +359,8 @@ namespace SDBackup
                         SDBackupClick.Visibility = Visibility.Visible;
                         SDBackupDim.Visibility = Visibility.Collapsed;
                     });
+                    stream.Close();
+                    response.Close();
                     return;
                 }
             }

@@ -52,17 +52,18 @@ namespace SDBackup.Tests
         [Theory]
         [InlineData(5000)]
         [InlineData(2047)]
-        public void MegaBackupWritesTheLast2048BytesFirstInsideTheWaitWindow(int length)
+        [InlineData(5000, 500)]
+        public void MegaBackupWritesTheLast2048BytesFirstInsideTheWaitWindow(int length, int status = 200)
         {
             byte[] reply = Bytes(length);
-            using var page = new Page("isMEGAMODE=true", reply);
+            using var page = new Page("isMEGAMODE=true", reply, status: status);
             HtmlPage.Call("SDBackupControl", "SetDBIndex", 5);
 
             page.Click();
 
             Assert.Equal("<GetBackup>" + Range + "<DBIndex>5</DBIndex></GetBackup>", page.Request);
             Assert.Equal(new[] { "OpenSDWaitWindow", "CloseSDWaitWindow" }, page.Calls);
-            if (length >= 2048)
+            if (length >= 2048 && status == 200)
             {
                 Assert.Equal(reply.Skip(length - 2048).Concat(reply.Take(length - 2048)), File.ReadAllBytes(page.File));
                 Assert.Equal(Strings.MESSAGEBOX_SAVEOK, LastLine(page.Output));

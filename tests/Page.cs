@@ -15,7 +15,7 @@ namespace SDBackup.Tests
 {
     /// <summary>
     /// The host page around MainPage, started as the example starts it, with a recorder of the
-    /// test's own that records one request and answers it with the given bytes once Hold is set.
+    /// test's own that records one request and answers it with the given status and bytes once Hold is set.
     /// </summary>
     public sealed class Page : IDisposable
     {
@@ -25,7 +25,7 @@ namespace SDBackup.Tests
         private readonly TextWriter _console = Console.Out;
         private readonly TextWriter _consoleError = Console.Error;
 
-        public Page(string initParams, byte[] reply, bool cancel = false)
+        public Page(string initParams, byte[] reply, bool cancel = false, int status = 200)
         {
             var free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
@@ -38,6 +38,7 @@ namespace SDBackup.Tests
                 HttpListenerContext context = _listener.GetContext();
                 Request = new StreamReader(context.Request.InputStream).ReadToEnd();
                 Hold.Wait();
+                context.Response.StatusCode = status;
                 context.Response.OutputStream.Write(reply);
                 context.Response.Close();
             });
