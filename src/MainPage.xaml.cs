@@ -208,7 +208,7 @@ namespace SDBackup
                     hwr.ContentType = "application/x-www-form-urlencoded; charset=utf-8";
                     hwr.Method = "POST";
                     hwr.AllowReadStreamBuffering = true;
-                    IAsyncResult iar1 = hwr.BeginGetRequestStream(
+                    hwr.BeginGetRequestStream(
                         new AsyncCallback(BeginRequestStreamCallback), hwr);
 
                 }
@@ -227,14 +227,13 @@ namespace SDBackup
             // The posted body is the XML from the last GetTime call, encoded as UTF-8.
             _sendrequest = _timedata;
 
-            UTF8Encoding encode = new UTF8Encoding();
-            Byte[] bytePostData = encode.GetBytes(_sendrequest);
+            Byte[] bytePostData = new UTF8Encoding().GetBytes(_sendrequest);
             
             postDataStream.Write(bytePostData, 0, bytePostData.Length);
 
             postDataStream.Close();
 
-            IAsyncResult iar2 = hwr.BeginGetResponse(
+            hwr.BeginGetResponse(
                 new AsyncCallback(BeginResponseCallback), hwr);
         }
         /// <summary>
