@@ -332,7 +332,7 @@ namespace SDBackup
                         return;
                     }
 
-                    int resb = Convert.ToInt32(recvByte[228]) + Convert.ToInt32(recvByte[229] << 8) + Convert.ToInt32(recvByte[230] << 16) + Convert.ToInt32(recvByte[231] << 24);
+                    int resb = recvByte[228] + (recvByte[229] << 8) + (recvByte[230] << 16) + (recvByte[231] << 24);
 
                     recvByte[228] = Convert.ToByte(resb & 0xff);
                     recvByte[229] = Convert.ToByte((resb >> 8) & 0xff);
