@@ -243,8 +243,8 @@ namespace SDBackup
         private void BeginResponseCallback(IAsyncResult asyncResult)
         {
             HttpWebRequest hwr;
-            WebResponse response;
-            Stream stream;
+            WebResponse response = null;
+            Stream stream = null;
             byte[] recvByte;
      
             hwr = (HttpWebRequest)asyncResult.AsyncState;
@@ -260,22 +260,8 @@ namespace SDBackup
             }
             catch
             {
-                // An error status or a failed connection ends the save and restores the button.
-                this.Dispatcher.BeginInvoke(() =>
-                {
-                    _issaving = false;
-                    HtmlPage.Window.Alert(SDBackup.Resources.Strings.MESSAGEBOX_SENDREQUESTERROR);
-                    if (_megamode)
-                    {
-                        HtmlPage.Window.Invoke("CloseSDWaitWindow");
-                    }
-                    SDBackupNormal.Opacity = 1;
-                    SDBackupClick.Opacity = 0;
-                    SDBackupNormal.Visibility = Visibility.Visible;
-                    SDBackupClick.Visibility = Visibility.Visible;
-                    SDBackupDim.Visibility = Visibility.Collapsed;
-                });
-                return;
+                // An error status or a failed connection is refused below as an empty reply.
+                recvByte = new byte[0];
             }
 
             //get data|データ取得
@@ -299,8 +285,8 @@ namespace SDBackup
                         SDBackupClick.Visibility = Visibility.Visible;
                         SDBackupDim.Visibility = Visibility.Collapsed;
                     });
-                    stream.Close();
-                    response.Close();
+                    stream?.Close();
+                    response?.Close();
                     return;
                 }
                 else
@@ -358,8 +344,8 @@ namespace SDBackup
                         SDBackupClick.Visibility = Visibility.Visible;
                         SDBackupDim.Visibility = Visibility.Collapsed;
                     });
-                    stream.Close();
-                    response.Close();
+                    stream?.Close();
+                    response?.Close();
                     return;
                 }
             }
